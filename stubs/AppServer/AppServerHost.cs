@@ -50,7 +50,10 @@ namespace AppServer
             lock (connections)
             {
                 foreach (TcpClient client in connections)
+                {
+                    client.LingerState = new LingerOption(true, 0); // reset, as a server that goes away
                     client.Close();
+                }
                 connections.Clear();
             }
         }
