@@ -288,21 +288,23 @@ namespace KNmDaconBD
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            // Only a result of 1 counts as a failed login here; 0, which ProgramLogin returns on
-            // communication or timeout errors, is not treated as failure.
+            // A result of 1 is a failed login, which ProgramLogin also returns on communication
+            // or timeout errors.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1) // Si la validación entrega 1 significa que hubo un error
                 throw new COMException(g_Txterror);
         }
 
         /// <summary>
         /// The two values are kept so InicializaServer can reopen the same endpoint after a
-        /// failure. Each call replaces the channel without closing the previous one.
+        /// failure. Each call aborts the previous channel before replacing it.
         /// </summary>
         public void Set_Appserver(String valueA, String valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
 
+            if (com != null)
+                ((System.ServiceModel.IClientChannel)com).Abort();
             var discovery = new ServiceWrapper<IKNmDaconWCF>(valueA, valueB);
             com = discovery.Channel;
         }
@@ -349,17 +351,17 @@ namespace KNmDaconBD
             catch (System.ServiceModel.CommunicationException commProblem)
             {
                 // Communication and timeout errors during login are reported through the return
-                // value and p_txtError instead of an exception, with 0 as the return value and
+                // value and p_txtError instead of an exception, with 1 as the return value and 0 as
                 // p_data_out.
                 p_data_out = 0;
                 p_txtError = commProblem.Message;
-                return 0;
+                return 1;
             }
             catch (System.TimeoutException timeoutProblem)
             {
                 p_data_out = 0;
                 p_txtError = timeoutProblem.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {

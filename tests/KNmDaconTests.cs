@@ -57,7 +57,7 @@ namespace KNmDaconBD.Tests
 
             int result = dacon.ProgramLogin(new object[] { "ana" }, out object dataOut, out String error);
 
-            Assert.Equal(0, result);
+            Assert.Equal(1, result);
             Assert.Equal(0, dataOut);
             Assert.Contains(port.ToString(), error);
         }
