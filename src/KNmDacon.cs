@@ -305,8 +305,7 @@ namespace KNmDaconBD
 
             if (com != null)
                 ((System.ServiceModel.IClientChannel)com).Abort();
-            var discovery = new ServiceWrapper<IKNmDaconWCF>(valueA, valueB);
-            com = discovery.Channel;
+            com = new ServiceWrapper<IKNmDaconWCF>(valueA, valueB).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
@@ -338,7 +337,7 @@ namespace KNmDaconBD
                 g_data_in = p_data_in;
                 object[] pDataIN = (object[])p_data_in;
                 object[] pDataOUT;
-                int diskServices = (int)com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
+                int diskServices = com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
 
                 p_data_out = pDataOUT;
                  
@@ -389,10 +388,10 @@ namespace KNmDaconBD
             {
                 object[] pDataOUT1;
 
-                int diskService2 = (int)com.Generic(pData, out pDataOUT1);
+                int diskService2 = com.Generic(pData, out pDataOUT1);
 
                 pDataOUT = pDataOUT1;
-                return (int)diskService2;
+                return diskService2;
 
 
             }
@@ -499,8 +498,7 @@ namespace KNmDaconBD
             try
             {
                 object[] pDataIN1 = (object[])pDataIN;
-                int diskService2 = (int)com.GenerarRMT(pDataIN1);
-                return diskService2;
+                return com.GenerarRMT(pDataIN1);
             }
             catch (System.ServiceModel.FaultException myFaultException)
             {
@@ -556,7 +554,7 @@ namespace KNmDaconBD
             try
             {
                 pDataIN1 = (object[])pDataIN;
-                diskService = (int)com.EjecutarSQL(pDataIN1, out pDataOUT1, out pStError);
+                diskService = com.EjecutarSQL(pDataIN1, out pDataOUT1, out pStError);
                 pDataOUT = pDataOUT1;
                 return diskService;
             }
@@ -572,7 +570,7 @@ namespace KNmDaconBD
                 // The cast is repeated because pDataIN1 is not definitely assigned on entry to the
                 // catch block.
                 pDataIN1 = (object[])pDataIN;
-                diskService = (int)com.EjecutarSQL(pDataIN1, out pDataOUT1, out pStError);
+                diskService = com.EjecutarSQL(pDataIN1, out pDataOUT1, out pStError);
                 pDataOUT = pDataOUT1;
                 return diskService;
 
@@ -581,7 +579,7 @@ namespace KNmDaconBD
             {
                 InicializaServer();
                 pDataIN1 = (object[])pDataIN;
-                diskService = (int)com.EjecutarSQL(pDataIN1, out pDataOUT1, out pStError);
+                diskService = com.EjecutarSQL(pDataIN1, out pDataOUT1, out pStError);
                 pDataOUT = pDataOUT1;
                 return diskService;
 
