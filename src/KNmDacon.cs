@@ -94,11 +94,11 @@ namespace KNmDaconBD
             {
                 // pParams is built before the try so the retry paths below resend exactly the same
                 // array after reconnecting.
-                object diskService2 =  com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pParams, ref OwnerData);
+                object result =  com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pParams, ref OwnerData);
                 // The COM caller's Params is reset to an empty string after the call, so values
                 // the service writes back into pParams are not returned to the caller.
                 Params = "";
-                return diskService2;
+                return result;
 
             }
             catch (System.ServiceModel.FaultException myFaultException)
@@ -108,16 +108,16 @@ namespace KNmDaconBD
             catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();                
-                Object diskService2 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pParams, ref OwnerData);
+                Object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pParams, ref OwnerData);
                 Params = "";
-                return diskService2;
+                return result;
             }
             catch (System.TimeoutException)
             {
                 InicializaServer();
-                Object diskService2 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pParams, ref OwnerData);
+                Object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pParams, ref OwnerData);
                 Params = "";
-                return diskService2;
+                return result;
             }
             catch (Exception ex)
             {
@@ -337,11 +337,11 @@ namespace KNmDaconBD
                 g_data_in = p_data_in;
                 object[] pDataIN = (object[])p_data_in;
                 object[] pDataOUT;
-                int diskServices = com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
+                int result = com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
 
                 p_data_out = pDataOUT;
                  
-                return diskServices;                
+                return result;                
             }
             catch (System.ServiceModel.FaultException myFaultException)
             {
@@ -388,10 +388,10 @@ namespace KNmDaconBD
             {
                 object[] pDataOUT1;
 
-                int diskService2 = com.Generic(pData, out pDataOUT1);
+                int result = com.Generic(pData, out pDataOUT1);
 
                 pDataOUT = pDataOUT1;
-                return diskService2;
+                return result;
 
 
             }
@@ -550,13 +550,13 @@ namespace KNmDaconBD
 
             object[] pDataIN1;
             object[] pDataOUT1;
-            int diskService;
+            int result;
             try
             {
                 pDataIN1 = (object[])pDataIN;
-                diskService = com.EjecutarSQL(pDataIN1, out pDataOUT1, out pStError);
+                result = com.EjecutarSQL(pDataIN1, out pDataOUT1, out pStError);
                 pDataOUT = pDataOUT1;
-                return diskService;
+                return result;
             }
             catch (System.ServiceModel.FaultException myFaultException)
             {
@@ -570,18 +570,18 @@ namespace KNmDaconBD
                 // The cast is repeated because pDataIN1 is not definitely assigned on entry to the
                 // catch block.
                 pDataIN1 = (object[])pDataIN;
-                diskService = com.EjecutarSQL(pDataIN1, out pDataOUT1, out pStError);
+                result = com.EjecutarSQL(pDataIN1, out pDataOUT1, out pStError);
                 pDataOUT = pDataOUT1;
-                return diskService;
+                return result;
 
             }
             catch (System.TimeoutException)
             {
                 InicializaServer();
                 pDataIN1 = (object[])pDataIN;
-                diskService = com.EjecutarSQL(pDataIN1, out pDataOUT1, out pStError);
+                result = com.EjecutarSQL(pDataIN1, out pDataOUT1, out pStError);
                 pDataOUT = pDataOUT1;
-                return diskService;
+                return result;
 
             }
             catch (Exception ex)
