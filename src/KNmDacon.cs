@@ -19,8 +19,8 @@ namespace KNmDaconBD
         private object g_data_in;
         private object g_data_out;
         private String g_Txterror;
-        private String g_valueA;
-        private String g_valueB;
+        private String g_host;
+        private String g_port;
 
         public Object AS_ApplyUpdates(String ProviderName,Object Delta,int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -287,7 +287,7 @@ namespace KNmDaconBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // A result of 1 is a failed login, which ProgramLogin also returns on communication
             // or timeout errors.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1) // Si la validación entrega 1 significa que hubo un error
@@ -300,8 +300,8 @@ namespace KNmDaconBD
         /// </summary>
         public void Set_Appserver(String valueA, String valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = valueA;
+            g_port = valueB;
 
             if (com != null)
                 ((System.ServiceModel.IClientChannel)com).Abort();
