@@ -335,9 +335,8 @@ namespace KNmDaconBD
                 // The login input is stored before the call so a later reconnect can log in again
                 // with the same data, even if this attempt fails.
                 g_data_in = p_data_in;
-                object[] pDataIN = (object[])p_data_in;
                 object[] pDataOUT;
-                int result = com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
+                int result = com.ProgramLogin((object[])p_data_in, out pDataOUT, out p_txtError);
 
                 p_data_out = pDataOUT;
                  
@@ -470,9 +469,8 @@ namespace KNmDaconBD
         {
             try
             {
-                object[] pArrPrograma1 = (object[])pArrPrograma;
                 object[] pDataOUT1;
-                com.BuscarPathProgramaArreglo(pArrPrograma1, pStParams, pStTipUsua, pStCodUsua, out pDataOUT1);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOUT1);
                 pDataOUT = pDataOUT1;
             }
             catch (System.ServiceModel.FaultException myFaultException)
@@ -497,8 +495,7 @@ namespace KNmDaconBD
         {
             try
             {
-                object[] pDataIN1 = (object[])pDataIN;
-                return com.GenerarRMT(pDataIN1);
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException myFaultException)
             {
@@ -524,8 +521,7 @@ namespace KNmDaconBD
 
             try
             {
-                object[] pDataIN1 = (object[])pDataIN;
-                com.AsignaEmpresa(pDataIN1);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException myFaultException)
             {
